@@ -1,0 +1,65 @@
+using CrestronHomeController.Interfaces;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using Serilog;
+using System.Text;
+
+namespace CrestronHomeController.Commands
+{
+    /// <summary>
+    /// Command to unmute a media room
+    /// </summary>
+    public class UnmuteMediaRoomCommand : BaseCommand<bool>
+    {
+        private readonly int _mediaRoomId;
+
+        public UnmuteMediaRoomCommand(ICrestronHomeClient client, ILogger logger, int mediaRoomId)
+            : base(client, logger)
+        {
+            _mediaRoomId = mediaRoomId;
+        }
+
+        public override async Task<bool> ExecuteAsync()
+        {
+            try
+            {
+                _logger.Debug("Executing UnmuteMediaRoomCommand for media room {MediaRoomId}", _mediaRoomId);
+
+                // Create empty content for POST request
+                var requestBody = new StringContent(string.Empty, Encoding.UTF8, "application/json");
+
+                var data = await _client.PostAsync($"mediarooms/{_mediaRoomId}/unmute", requestBody);
+
+                if (string.IsNullOrEmpty(data))
+                {
+                    _logger.Warning("UnmuteMediaRoomCommand returned empty data for media room {MediaRoomId}", _mediaRoomId);
+                    return false;
+                }
+
+                var jsonData = JObject.Parse(data);
+                var status = jsonData.Value<string>("status");
+
+                switch (status)
+                {
+                    case "success":
+                        _logger.Debug("UnmuteMediaRoomCommand succeeded for media room {MediaRoomId}", _mediaRoomId);
+                        return true;
+
+                    case "failure":
+                        var errorMessage = jsonData.Value<string>("errorMessage");
+                        _logger.Error("UnmuteMediaRoomCommand failed for media room {MediaRoomId}: {Error}", _mediaRoomId, errorMessage);
+                        return false;
+
+                    default:
+                        _logger.Warning("UnmuteMediaRoomCommand returned unknown status for media room {MediaRoomId}: {Status}", _mediaRoomId, status);
+                        return false;
+                }
+            }
+            catch (Exception ex)
+            {
+                _logger.Error(ex, "Error executing UnmuteMediaRoomCommand for media room {MediaRoomId}", _mediaRoomId);
+                return false;
+            }
+        }
+    }
+}

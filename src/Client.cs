@@ -221,7 +221,7 @@ public class Client : IDisposable
 
         if (data.Length < 1) return null;
 
-        var thermostatsJson = JsonConvert.DeserializeObject<Models.ThermostatsJsonRequest>(data);
+        var thermostatsJson = JsonConvert.DeserializeObject<Models.ThermostatsResponse>(data);
 
         return thermostatsJson?.thermostats;
     }

@@ -3,7 +3,7 @@ using HttpHelpers;
 using Newtonsoft.Json;
 using Serilog;
 using CrestronHomeController.Models;
-using CrestronHomeController.Models.MediaRoomJson;
+using static CrestronHomeController.Models.MediaRoomJson;
 
 namespace CrestronHomeController
 {

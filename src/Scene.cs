@@ -1,7 +1,7 @@
 using System.Net.Http.Headers;
 using Newtonsoft.Json;
 using Serilog;
-using CrestronHomeController.Models.SceneJson;
+using static CrestronHomeController.Models.SceneJson;
 
 namespace CrestronHomeController
 {

@@ -1,4 +1,4 @@
-using CrestronHomeController.Models.ShadeLoadJson;
+using static CrestronHomeController.Models.ShadeLoadJson;
 using Newtonsoft.Json;
 using Serilog;
 

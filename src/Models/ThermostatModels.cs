@@ -65,3 +65,29 @@ public class ThermostatSetPointData
     public string type { get; set; }
     public int temperature { get; set; }
 }
+
+/// <summary>
+/// A thermostat as the thermostats endpoint gives it; temperatures in tenths of a degree
+/// </summary>
+public class ThermostatJson
+{
+    public int id { get; set; }
+    public string name { get; set; }
+    public int roomId { get; set; }
+    public List<string> availableFanModes { get; set; }
+    public List<string> availableSystemModes { get; set; }
+    public List<SetPointJson> availableSetPoints { get; set; }
+    public List<SetPointJson> currentSetPoint { get; set; }
+    public string currentMode { get; set; }
+    public string currentFanMode { get; set; }
+    public string schedulerState { get; set; }
+    public int currentTemperature { get; set; }
+}
+
+/// <summary>
+/// Answer of the thermostats endpoint
+/// </summary>
+public class ThermostatsResponse
+{
+    public List<ThermostatJson> thermostats { get; set; }
+}

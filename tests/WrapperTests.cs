@@ -1,0 +1,118 @@
+using CrestronHomeController;
+using CrestronHomeController.Commands;
+using CrestronHomeController.Interfaces;
+using CrestronHomeController.Models;
+using CrestronHomeController.Utilities;
+using Newtonsoft.Json.Linq;
+using Serilog;
+using Xunit;
+
+namespace CrestronHomeController.Tests;
+
+/// <summary>
+/// The wrappers, the error parser and the commands' answers, on their own
+/// </summary>
+public class WrapperTests
+{
+    [Fact]
+    public async Task Light_RampsLocallyUntilEnded()
+    {
+        var light = new Light(new LightLoadJson.Light { id = 1, level = 0 });
+
+        light.StartRaise();
+        Assert.Equal(6554, light.level);
+        await Task.Delay(1050);
+        light.EndRaise();
+        Assert.Equal(13108, light.level);
+        await Task.Delay(1000);
+        Assert.Equal(13108, light.level);
+
+        light.StartLower();
+        light.EndLower();
+        Assert.Equal(6554, light.level);
+    }
+
+    [Fact]
+    public void Shade_StepsItsPositionAndRaisesPositionChanged()
+    {
+        var shade = new Shade(new ShadeLoadJson.Shade { id = 1, position = 0 });
+        var changes = 0;
+        shade.positionChanged += (_, _) => changes++;
+        var before = shade.position;
+
+        shade.StartLower();
+        shade.EndLower();
+
+        Assert.NotEqual(before, shade.position);
+        Assert.True(changes > 0);
+    }
+
+    [Fact]
+    public void ErrorResponseParser_ReadsErrorsFromTextAndObjects()
+    {
+        var error = ErrorResponseParser.TryParseError("""{"status":"failure","errorSource":5,"errorMessage":"Device offline"}""");
+        Assert.Equal((5, "Device offline"), (error.ErrorSource, error.ErrorMessage));
+        Assert.Contains("Device offline", error.FormattedErrorMessage);
+        Assert.Contains("5", error.FormattedErrorMessage);
+
+        Assert.Equal("Busy", ErrorResponseParser.TryParseError(JObject.Parse("""{"errorMessage":"Busy"}""")).FormattedErrorMessage);
+        Assert.Null(ErrorResponseParser.TryParseError(JObject.Parse("""{"status":"success"}""")));
+        Assert.Null(ErrorResponseParser.TryParseError("not json"));
+        Assert.Null(ErrorResponseParser.TryParseError(""));
+    }
+
+    [Theory]
+    [InlineData("""{"status":"success"}""", true)]
+    [InlineData("""{"status":"partial","errorMessage":"x","errorDevices":[12]}""", true)]
+    [InlineData("""{"status":"partial","errorMessage":"x","errorDevices":[11]}""", false)]
+    [InlineData("""{"status":"failure","errorMessage":"x","errorDevices":[11]}""", false)]
+    [InlineData("""{"status":"queued"}""", false)]
+    [InlineData("", false)]
+    [InlineData("<html>", false)]
+    public async Task Command_ResultFollowsTheProcessorsAnswer(string answer, bool expected)
+    {
+        var command = new SetLightLevelCommand(new AnsweringClient(answer), Log.Logger, 11, 100, 0);
+
+        Assert.Equal(expected, await command.ExecuteAsync());
+    }
+
+    [Fact]
+    public void Thermostat_FallsBackToTheMinimumSetPoints()
+    {
+        var thermostat = new Thermostat(new ThermostatJson
+        {
+            currentMode = "heat", currentFanMode = "auto", schedulerState = "run",
+            currentSetPoint = new() { new SetPointJson { type = "Heat", temperature = 700 } },
+            availableSetPoints = new()
+            {
+                new SetPointJson { type = "Heat", temperature = 680, minValue = 400 },
+                new SetPointJson { type = "Cool", temperature = 740, minValue = 500 },
+                new SetPointJson { type = "Auto", temperature = 720, minValue = 450 },
+            }
+        });
+
+        Assert.Equal((70f, 50f, 72f), (thermostat.CurrentHeatSetPoint, thermostat.CurrentCoolSetPoint, thermostat.CurrentAutoSetPoint));
+    }
+
+    [Fact]
+    public void MediaRoom_NamesItsActiveSource()
+    {
+        MediaRoom Room(int sourceId) => new(new MediaRoomJson.MediaRoom
+        {
+            currentMuteState = "Unmuted", currentPowerState = "On", currentSourceId = sourceId,
+            availableSources = new() { new MediaRoomJson.AvailableSource { id = 1, sourceName = "Apple TV" }, new MediaRoomJson.AvailableSource { id = 2, sourceName = "Cable" } }
+        });
+
+        Assert.Equal("Cable", Room(2).ActiveSource);
+        Assert.Null(Room(9).ActiveSource);
+    }
+
+    private class AnsweringClient : ICrestronHomeClient
+    {
+        private readonly string _answer;
+        public AnsweringClient(string answer) => _answer = answer;
+        public Task<string> GetAsync(string endpoint) => Task.FromResult(_answer);
+        public Task<string> PostAsync(string endpoint, HttpContent content = null) => Task.FromResult(_answer);
+        public Task<bool> TestConnectionAsync() => Task.FromResult(true);
+    }
+}

@@ -261,6 +261,7 @@ public class ControllerTests
         var light = controller.GetLight(21);
 
         controller.StopPolling();
+        await Task.Delay(500); // a poll already under way ends
         await processor.PostAsync("lights/SetState", """{"lights":[{"id":21,"level":500,"time":0}]}""");
         await Task.Delay(2500);
         Assert.Equal(0, light.level);

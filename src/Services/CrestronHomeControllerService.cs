@@ -66,25 +66,18 @@ namespace CrestronHomeController.Services
 
         private async Task ConfigureSystemAsync()
         {
-            try
+            IsConnected = await _client.TestConnectionAsync();
+            if (!IsConnected)
             {
-                IsConnected = await _client.TestConnectionAsync();
-                if (!IsConnected)
-                {
-                    _logger.Warning("Processor not reachable; the configuration is tried again at the next poll");
-                    return;
-                }
-
-                await RefreshAllAsync();
-                GroupsAdded?.Invoke(this, EventArgs.Empty);
-
-                _systemConfigured = true;
-                SystemConfigured?.Invoke(this, EventArgs.Empty);
+                _logger.Warning("Processor not reachable; the configuration is tried again at the next poll");
+                return;
             }
-            catch (Exception ex)
-            {
-                _logger.Error(ex, "Error configuring the system");
-            }
+
+            await RefreshAllAsync();
+            GroupsAdded?.Invoke(this, EventArgs.Empty);
+
+            _systemConfigured = true;
+            SystemConfigured?.Invoke(this, EventArgs.Empty);
         }
 
         // Every kind of load first, then the rooms that track them
@@ -154,13 +147,14 @@ namespace CrestronHomeController.Services
             return Track(await new GetMediaRoomsCommand(_client, _logger).ExecuteAsync(), _mediaRooms,
                 json => json.id, json => new MediaRoom(json), (room, json) =>
                 {
-                    room.Name = json.name;
-                    room.AvailableSources = json.availableSources;
-                    room.MuteState = json.currentMuteState.ToLower() == "muted";
-                    room.PowerIsOff = json.currentPowerState.ToLower() == "off";
-                    room.ActiveVolume = json.currentVolumeLevel;
-                    room.ActiveSourceId = json.currentSourceId;
-                    room.ActiveSource = json.availableSources.FirstOrDefault(x => x.id == json.currentSourceId)?.sourceName;
+                    var current = new MediaRoom(json);
+                    room.Name = current.Name;
+                    room.AvailableSources = current.AvailableSources;
+                    room.MuteState = current.MuteState;
+                    room.PowerIsOff = current.PowerIsOff;
+                    room.ActiveVolume = current.ActiveVolume;
+                    room.ActiveSourceId = current.ActiveSourceId;
+                    room.ActiveSource = current.ActiveSource;
                 });
         }
 

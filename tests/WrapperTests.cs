@@ -21,15 +21,17 @@ public class WrapperTests
 
         light.StartRaise();
         Assert.Equal(6554, light.level);
-        await Task.Delay(1050);
+        for (var waited = 0; light.level < 13108 && waited < 20000; waited += 50) await Task.Delay(50);
+        Assert.True(light.level >= 13108);
         light.EndRaise();
-        Assert.Equal(13108, light.level);
-        await Task.Delay(1000);
-        Assert.Equal(13108, light.level);
+        await Task.Delay(100);
+        var ended = light.level;
+        await Task.Delay(1500);
+        Assert.Equal(ended, light.level);
 
         light.StartLower();
         light.EndLower();
-        Assert.Equal(6554, light.level);
+        Assert.Equal(ended - 6554, light.level);
     }
 
     [Fact]

@@ -85,7 +85,7 @@ namespace CrestronHomeController
                 tmpPos = (ushort)UInt16.MaxValue;
 
             _logger.Debug("Shade [{Name}:{Id}] Sending Raise to {0}->{1}", name, id, position, tmpPos);
-            position = (ushort)tmpPos;
+            _position = (ushort)tmpPos;
             positionChanged(this, new EventArgs());
             if (tmpPos == (ushort)UInt16.MaxValue)
             {
@@ -103,6 +103,7 @@ namespace CrestronHomeController
             }
 
             _positionRaiseTimer = new(raisePosition, null, 700, 700);
+            _positionRaiseTimerIsDisposed = false;
 
             if (!_positionLowerTimerIsDisposed)
             {
@@ -130,7 +131,7 @@ namespace CrestronHomeController
                 tmpPos = 0;
 
             _logger.Debug("Shade [{Name}:{Id}] Sending Lower to {0}->{1}", name, id, position, tmpPos);
-            position = (ushort)tmpPos;
+            _position = (ushort)tmpPos;
             positionChanged(this, new EventArgs());
             if (tmpPos == 0)
             {
@@ -148,6 +149,7 @@ namespace CrestronHomeController
             }
 
             _positionLowerTimer = new(lowerPosition, null, 700, 700);
+            _positionLowerTimerIsDisposed = false;
 
             if (!_positionRaiseTimerIsDisposed)
             {

@@ -35,18 +35,23 @@ public class WrapperTests
     }
 
     [Fact]
-    public void Shade_StepsItsPositionAndRaisesPositionChanged()
+    public async Task Shade_RampsItsReadingLikeALightUntilEnded()
     {
         var shade = new Shade(new ShadeLoadJson.Shade { id = 1, position = 0 });
         var changes = 0;
-        shade.positionChanged += (_, _) => changes++;
-        var before = shade.position;
+        shade.positionChanged += (_, _) => { changes++; if (shade.position == 52427) shade.EndLower(); };
+        Assert.Equal(65535, shade.position);
 
         shade.StartLower();
-        shade.EndLower();
-
-        Assert.NotEqual(before, shade.position);
+        Assert.Equal(58981, shade.position);
         Assert.True(changes > 0);
+        for (var waited = 0; shade.position > 52427 && waited < 20000; waited += 50) await Task.Delay(50);
+        await Task.Delay(1500);
+        Assert.Equal(52427, shade.position);
+
+        shade.StartRaise();
+        shade.EndRaise();
+        Assert.Equal(58981, shade.position);
     }
 
     [Fact]

@@ -90,7 +90,12 @@ public class Client : IDisposable
         HttpContent body = new StringContent("");
         var data = await clientRequest(HttpMethod.Get, _ipAddress, _port, "login", _headerAuthToken, _authToken, body);
 
-        if (data.Length < 1) return;
+        if (data.Length < 1)
+        {
+            // Let the waiting calls go on: without a key the processor refuses them and they answer nothing
+            AuthTokenAquired?.Set();
+            return;
+        }
 
         var jsonData = JObject.Parse(data);
         _authKey = jsonData.Value<string>("authkey");
@@ -155,7 +160,7 @@ public class Client : IDisposable
 
         var jsonData = JsonConvert.DeserializeObject<Models.MediaRoomJson>(data);
 
-        return jsonData?.mediaRooms.First();
+        return jsonData?.mediaRooms?.FirstOrDefault();
     }
 
     public async Task<List<Models.LightLoadJson.Light>?> getLights()
@@ -249,6 +254,7 @@ public class Client : IDisposable
 
     internal async Task UrlPath(string path)
     {
+        AuthTokenAquired?.WaitOne();
         var data = await clientRequest(HttpMethod.Post, _ipAddress, _port, path, _headerAuthKey, _authKey!, new StringContent(string.Empty));
     }
 
@@ -319,10 +325,10 @@ public class Client : IDisposable
         lock (lockObject)
         {
             if (AuthKeyTimerStarted) return Task.CompletedTask;
+            AuthKeyTimerStarted = true;
             // Perform background operation
-            else Task.Factory.StartNew(async () =>
+            Task.Factory.StartNew(async () =>
                    {
-                       AuthKeyTimerStarted = true;
                        do
                        {
                            await getAuthToken();

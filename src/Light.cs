@@ -43,7 +43,7 @@ public class Light
                 if (_level == value) return;
                 _logger.Debug("Light [{Name}:{Id}] level Change {0}->{1}", name, id, _level, value);
                 _level = value;
-                LevelChanged?.Invoke(null, EventArgs.Empty);
+                LevelChanged?.Invoke(this, EventArgs.Empty);
             }
             catch (Exception ex)
             {
@@ -71,7 +71,7 @@ public class Light
             if (newValue > 65535) newValue = 65535;
             _logger.Debug("Light [{Name}:{Id}]Sending Raise to {0}->{1}", name, id, level, newValue);
 
-            _level = (ushort)newValue;
+            level = (ushort)newValue;
 
             // Dispose timer when reaching the maximum
             if (newValue == 65535)
@@ -126,7 +126,7 @@ public class Light
             if (newValue < 0) newValue = 0;
 
             _logger.Debug("Light [{Name}:{Id}] Sending Lower to {0}->{1}", name, id, level, newValue);
-            _level = (ushort)newValue;
+            level = (ushort)newValue;
 
             // Dispose timer when reaching the minimum
             if (newValue == 0)

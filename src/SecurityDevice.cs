@@ -43,7 +43,7 @@ namespace CrestronHomeController
         public List<string> AvailableStates { get; set; } = new List<string>();
 
         public bool IsDisarmed => _currentState?.ToLower() == "disarmed";
-        public bool IsArmed => !string.IsNullOrEmpty(_currentState) && (_currentState.ToLower().Contains("arm") || _currentState.ToLower() == "armed");
+        public bool IsArmed => !string.IsNullOrEmpty(_currentState) && (_currentState.ToLower().StartsWith("arm") || _currentState.ToLower() == "armed");
         public bool IsArmAway => _currentState?.ToLower() == "armaway";
         public bool IsArmStay => _currentState?.ToLower() == "armstay";
         public bool IsArmInstant => _currentState?.ToLower() == "arminstant";

@@ -204,13 +204,13 @@ namespace CrestronHomeController
                     switch (sp.type.ToUpper())
                     {
                         case ModeCool:
-                            CurrentCoolSetPoint = sp.temperature / 10;
+                            CurrentCoolSetPoint = sp.temperature / 10f;
                             break;
                         case ModeHeat:
-                            CurrentHeatSetPoint = sp.temperature / 10;
+                            CurrentHeatSetPoint = sp.temperature / 10f;
                             break;
                         case ModeAuto:
-                            CurrentAutoSetPoint = sp.temperature / 10;
+                            CurrentAutoSetPoint = sp.temperature / 10f;
                             break;
                     }
                 }
@@ -222,7 +222,7 @@ namespace CrestronHomeController
                 var coolSetPoint = AvailableSetPoints.FirstOrDefault(sp => sp.type.ToUpper() == ModeCool);
                 if (coolSetPoint != null)
                 {
-                    CurrentCoolSetPoint = coolSetPoint.minValue / 10;
+                    CurrentCoolSetPoint = coolSetPoint.minValue / 10f;
                 }
             }
 
@@ -231,7 +231,7 @@ namespace CrestronHomeController
                 var heatSetPoint = AvailableSetPoints.FirstOrDefault(sp => sp.type.ToUpper() == ModeHeat);
                 if (heatSetPoint != null)
                 {
-                    CurrentHeatSetPoint = heatSetPoint.minValue / 10;
+                    CurrentHeatSetPoint = heatSetPoint.minValue / 10f;
                 }
             }
 
@@ -240,13 +240,13 @@ namespace CrestronHomeController
                 var autoSetPoint = AvailableSetPoints.FirstOrDefault(sp => sp.type.ToUpper() == ModeAuto);
                 if (autoSetPoint != null)
                 {
-                    CurrentAutoSetPoint = autoSetPoint.temperature / 10;
+                    CurrentAutoSetPoint = autoSetPoint.temperature / 10f;
                 }
             }
 
             #endregion //Set Point Management
 
-            CurrentTemperature = thermostatJson.currentTemperature / 10;
+            CurrentTemperature = thermostatJson.currentTemperature / 10f;
         }
     }
 }

@@ -1,3 +1,4 @@
+using System.Runtime.Loader;
 using CrestronHomeController;
 using Xunit;
 
@@ -23,5 +24,16 @@ public class ClientTests
         Assert.Equal("Cable", (await client.GetMediaRoom(51)).availableSources[1].sourceName);
         Assert.Equal(710, (await client.getThermostats()).Single(t => t.id == 71).currentTemperature);
         Assert.Equal("qa-1", (await client.getQuickActions())[0].id);
+    }
+
+    [Fact]
+    public async Task Client_AnswersNothingWhenItsLoginIsRefused()
+    {
+        await using var processor = await ProcessorStandIn.StartAsync();
+        // A fresh copy of the library, so that this Client's static state is its own
+        var library = new AssemblyLoadContext(null, isCollectible: true).LoadFromAssemblyPath(typeof(Client).Assembly.Location);
+        dynamic client = Activator.CreateInstance(library.GetType(typeof(Client).FullName), processor.Host, processor.Port, "wrong-token");
+
+        Assert.Null(await Task.Run<object>(async () => await client.getRooms()).WaitAsync(ProcessorStandIn.Timeout));
     }
 }

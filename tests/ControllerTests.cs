@@ -197,7 +197,8 @@ public class ControllerTests
 
         Assert.Equal(2, (await controller.GetAllSecurityDevicesAsync()).Count);
         var panel = controller.GetSecurityDevice(101);
-        Assert.True(panel.IsDisarmed);
+        Assert.Equal((true, false), (panel.IsDisarmed, panel.IsArmed));
+        Assert.True(controller.GetSecurityDevice(102).IsArmed);
         Assert.True(panel.CanChangeToState("armaway"));
         Assert.False(panel.CanChangeToState("Alarm"));
         Assert.Equal("ArmAway", (await controller.GetSecurityDeviceAsync(102)).currentState);

@@ -18,9 +18,11 @@ public class WrapperTests
     public async Task Light_RampsLocallyUntilEnded()
     {
         var light = new Light(new LightLoadJson.Light { id = 1, level = 0 });
+        var changes = 0;
+        light.LevelChanged += (_, _) => changes++;
 
         light.StartRaise();
-        Assert.Equal(6554, light.level);
+        Assert.Equal((6554, 1), (light.level, changes));
         for (var waited = 0; light.level < 13108 && waited < 20000; waited += 50) await Task.Delay(50);
         Assert.True(light.level >= 13108);
         light.EndRaise();
@@ -29,9 +31,10 @@ public class WrapperTests
         await Task.Delay(1500);
         Assert.Equal(ended, light.level);
 
+        changes = 0;
         light.StartLower();
         light.EndLower();
-        Assert.Equal(ended - 6554, light.level);
+        Assert.Equal((ended - 6554, 1), (light.level, changes));
     }
 
     [Fact]
@@ -84,12 +87,24 @@ public class WrapperTests
     }
 
     [Fact]
+    public async Task MuteAndQuickActionCommands_FollowTheAnswersStatus()
+    {
+        var failure = new AnsweringClient("""{"status":"failure","errorMessage":"Unknown mediaRooms id","errorDevices":[99]}""");
+        var success = new AnsweringClient("""{"status":"success"}""");
+
+        Assert.False(await new SetMediaRoomMuteCommand(failure, Log.Logger, 99, true).ExecuteAsync());
+        Assert.True(await new SetMediaRoomMuteCommand(success, Log.Logger, 51, false).ExecuteAsync());
+        Assert.False(await new TriggerQuickActionCommand(failure, Log.Logger, "qa-9").ExecuteAsync());
+        Assert.True(await new TriggerQuickActionCommand(success, Log.Logger, "qa-1").ExecuteAsync());
+    }
+
+    [Fact]
     public void Thermostat_FallsBackToTheMinimumSetPoints()
     {
         var thermostat = new Thermostat(new ThermostatJson
         {
-            currentMode = "heat", currentFanMode = "auto", schedulerState = "run",
-            currentSetPoint = new() { new SetPointJson { type = "Heat", temperature = 700 } },
+            currentMode = "heat", currentFanMode = "auto", schedulerState = "run", currentTemperature = 715,
+            currentSetPoint = new() { new SetPointJson { type = "Heat", temperature = 705 } },
             availableSetPoints = new()
             {
                 new SetPointJson { type = "Heat", temperature = 680, minValue = 400 },
@@ -98,7 +113,7 @@ public class WrapperTests
             }
         });
 
-        Assert.Equal((70f, 50f, 72f), (thermostat.CurrentHeatSetPoint, thermostat.CurrentCoolSetPoint, thermostat.CurrentAutoSetPoint));
+        Assert.Equal((70.5f, 50f, 72f, 71.5f), (thermostat.CurrentHeatSetPoint, thermostat.CurrentCoolSetPoint, thermostat.CurrentAutoSetPoint, thermostat.CurrentTemperature));
     }
 
     [Fact]

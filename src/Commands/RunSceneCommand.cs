@@ -45,7 +45,7 @@ namespace CrestronHomeController.Commands
                         var partialErrorDevices = jsonData.Value<JArray>("errorDevices");
                         _logger.Warning("RunSceneCommand partial success for scene {SceneId}: {Error}, Failed devices: {FailedDevices}",
                             _sceneId, partialErrorMessage, partialErrorDevices);
-                        return partialErrorDevices?.ToObject<int[]>()?.Contains(_sceneId) != true;
+                        return false;
 
                     case "failure":
                         var failureErrorMessage = jsonData.Value<string>("errorMessage");

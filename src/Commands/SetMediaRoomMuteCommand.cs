@@ -1,4 +1,5 @@
 using CrestronHomeController.Interfaces;
+using Newtonsoft.Json.Linq;
 using Serilog;
 
 namespace CrestronHomeController.Commands
@@ -29,6 +30,13 @@ namespace CrestronHomeController.Commands
                 if (string.IsNullOrEmpty(data))
                 {
                     _logger.Warning("SetMediaRoomMuteCommand returned empty data for media room {MediaRoomId}", _mediaRoomId);
+                    return false;
+                }
+
+                var jsonData = JObject.Parse(data);
+                if (jsonData.Value<string>("status") != "success")
+                {
+                    _logger.Error("SetMediaRoomMuteCommand failed for media room {MediaRoomId}: {Error}", _mediaRoomId, jsonData.Value<string>("errorMessage"));
                     return false;
                 }
 

@@ -1,4 +1,5 @@
 using CrestronHomeController.Interfaces;
+using Newtonsoft.Json.Linq;
 using Serilog;
 
 namespace CrestronHomeController.Commands
@@ -30,6 +31,13 @@ namespace CrestronHomeController.Commands
                 if (string.IsNullOrEmpty(data))
                 {
                     _logger.Warning("TriggerQuickActionCommand returned empty data for quickaction {QuickActionId}", _quickActionId);
+                    return false;
+                }
+
+                var jsonData = JObject.Parse(data);
+                if (jsonData.Value<string>("status") != "success")
+                {
+                    _logger.Error("TriggerQuickActionCommand failed for quickaction {QuickActionId}: {Error}", _quickActionId, jsonData.Value<string>("errorMessage"));
                     return false;
                 }
 

@@ -38,7 +38,7 @@ namespace CrestronHomeController.Utilities
 
                 // Check status property
                 var status = jsonObject.Value<string>("status");
-                if (status == "failure" && !string.IsNullOrEmpty(errorMessage))
+                if (status == "failure")
                 {
                     return new ErrorResponse
                     {
@@ -80,7 +80,7 @@ namespace CrestronHomeController.Utilities
 
             // Check status property
             var status = jsonObject.Value<string>("status");
-            if (status == "failure" && !string.IsNullOrEmpty(errorMessage))
+            if (status == "failure")
             {
                 return new ErrorResponse
                 {

@@ -1,4 +1,3 @@
-using System.Collections.Concurrent;
 using System.Net;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -107,7 +106,6 @@ public class Client : IDisposable
     {
         AuthTokenAquired?.WaitOne();
         HttpContent body = new StringContent("");
-        var rooms = new ConcurrentDictionary<int, Models.RoomJson.Room>();
         var data = await clientRequest(HttpMethod.Get, _ipAddress, _port, "quickactions", _headerAuthKey, _authKey!, body);
 
         if (data.Length < 1) return null;
@@ -121,7 +119,6 @@ public class Client : IDisposable
     {
         AuthTokenAquired?.WaitOne();
         HttpContent body = new StringContent("");
-        var rooms = new ConcurrentDictionary<int, Models.RoomJson.Room>();
         var data = await clientRequest(HttpMethod.Get, _ipAddress, _port, "rooms", _headerAuthKey, _authKey!, body);
 
         if (data.Length < 1) return null;
@@ -135,7 +132,6 @@ public class Client : IDisposable
     {
         AuthTokenAquired?.WaitOne();
         HttpContent body = new StringContent("");
-        var mediaRooms = new List<MediaRoom>();
         var data = await clientRequest(HttpMethod.Get, _ipAddress, _port, "mediarooms", _headerAuthKey, _authKey!, body);
 
         if (data.Length < 1) return null;
@@ -167,7 +163,6 @@ public class Client : IDisposable
     {
         AuthTokenAquired?.WaitOne();
         HttpContent body = new StringContent("");
-        var lights = new List<Light>();
         var data = await clientRequest(HttpMethod.Get, _ipAddress, _port, "lights", _headerAuthKey, _authKey!, body);
 
         if (data.Length < 1) return null;
@@ -181,7 +176,6 @@ public class Client : IDisposable
     {
         AuthTokenAquired?.WaitOne();
         HttpContent requestBody = new StringContent("");
-        var shades = new List<Shade>();
         var data = await clientRequest(HttpMethod.Get, _ipAddress, _port, "shades", _headerAuthKey, _authKey!, requestBody);
 
         if (data.Length < 1) return null;
@@ -195,7 +189,6 @@ public class Client : IDisposable
     {
         AuthTokenAquired?.WaitOne();
         HttpContent requestBody = new StringContent("");
-        var devices = new List<Light>();
         var data = await clientRequest(HttpMethod.Get, _ipAddress, _port, "devices", _headerAuthKey, _authKey!, requestBody);
 
         if (data.Length < 1) return null;
@@ -207,7 +200,6 @@ public class Client : IDisposable
     {
         AuthTokenAquired?.WaitOne();
         HttpContent requestBody = new StringContent("");
-        var scenes = new List<Models.SceneJson.Scene>();
         var data = await clientRequest(HttpMethod.Get, _ipAddress, _port, "scenes", _headerAuthKey, _authKey!, requestBody);
 
         if (data.Length < 1) return null;
@@ -221,7 +213,6 @@ public class Client : IDisposable
     {
         AuthTokenAquired?.WaitOne();
         HttpContent requestBody = new StringContent("");
-        var thermostats = new List<Models.ThermostatJson>();
         var data = await clientRequest(HttpMethod.Get, _ipAddress, _port, "thermostats", _headerAuthKey, _authKey!, requestBody);
 
         if (data.Length < 1) return null;
@@ -255,7 +246,7 @@ public class Client : IDisposable
     internal async Task UrlPath(string path)
     {
         AuthTokenAquired?.WaitOne();
-        var data = await clientRequest(HttpMethod.Post, _ipAddress, _port, path, _headerAuthKey, _authKey!, new StringContent(string.Empty));
+        await clientRequest(HttpMethod.Post, _ipAddress, _port, path, _headerAuthKey, _authKey!, new StringContent(string.Empty));
     }
 
     internal async Task PostData(HttpContent body, string path)

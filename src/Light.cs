@@ -68,13 +68,13 @@ public class Light
             int newValue = level + 6554;
 
             // Clamp to maximum
-            if (newValue > 65535) newValue = 65535;
+            if (newValue > ushort.MaxValue) newValue = ushort.MaxValue;
             _logger.Debug("Light [{Name}:{Id}]Sending Raise to {0}->{1}", name, id, level, newValue);
 
             level = (ushort)newValue;
 
             // Dispose timer when reaching the maximum
-            if (newValue == 65535)
+            if (newValue == ushort.MaxValue)
             {
                 _levelRaiseTimer.Dispose();
                 _levelRaiseTimerIsDisposed = true;

@@ -17,7 +17,7 @@ namespace CrestronHomeController
             }
             set
             {
-                ushort tmpPos = (ushort)((UInt16.MaxValue - (UInt16)value));
+                ushort tmpPos = (ushort)(UInt16.MaxValue - value);
 
 
                 if (_position == tmpPos)
@@ -82,12 +82,12 @@ namespace CrestronHomeController
             var tmpPos = position + 6554;
 
             if (tmpPos > UInt16.MaxValue)
-                tmpPos = (ushort)UInt16.MaxValue;
+                tmpPos = UInt16.MaxValue;
 
             _logger.Debug("Shade [{Name}:{Id}] Sending Raise to {0}->{1}", name, id, position, tmpPos);
             _position = (ushort)tmpPos;
             positionChanged(this, new EventArgs());
-            if (tmpPos == (ushort)UInt16.MaxValue)
+            if (tmpPos == UInt16.MaxValue)
             {
                 _positionRaiseTimer.Dispose();
                 _positionRaiseTimerIsDisposed = true;
